@@ -1,0 +1,48 @@
+using System;
+
+namespace Battlehub.UIControls.Dialogs
+{
+    public delegate void DialogAction<T>(Dialog sender, T args);
+
+    public class DialogInputArgs : EventArgs
+    {
+        public string Text { get; set; }
+    }
+
+    /// <summary>
+    /// An open dialog: a header and a text that the user may edit, closed by OK.
+    /// </summary>
+    public class Dialog
+    {
+        private readonly Action<Dialog> m_ok;
+
+        public Dialog(string headerText, string text, Action<Dialog> ok)
+        {
+            HeaderText = headerText;
+            Text = text;
+            m_ok = ok;
+        }
+
+        public event Action<Dialog> Closed;
+
+        public string HeaderText { get; private set; }
+        public string Text { get; set; }
+
+        /// <summary>
+        /// Runs the OK action and closes the dialog, when the dialog can take its text.
+        /// </summary>
+        public void Ok()
+        {
+            if (CanOk())
+            {
+                m_ok?.Invoke(this);
+                Closed?.Invoke(this);
+            }
+        }
+
+        protected virtual bool CanOk()
+        {
+            return true;
+        }
+    }
+}
