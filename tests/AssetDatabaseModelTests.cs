@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Battlehub.RTCommon;
+using Battlehub.RTEditor.Models;
+using UnityEngine;
+using Xunit;
+
+public class AssetDatabaseModelTests : IDisposable
+{
+    private readonly string m_project = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    private readonly AssetDatabaseModel m_model = new GameObject().AddComponent<AssetDatabaseModel>();
+
+    public AssetDatabaseModelTests()
+    {
+        m_model.LoadProjectAsync(m_project);
+    }
+
+    public void Dispose()
+    {
+        Application.Quit();
+        Directory.Delete(m_project, true);
+    }
+
+    [Fact]
+    public void SceneSavedAndOpenedGivesBackItsObjectsAndValues()
+    {
+        GameObject light = new GameObject("Light") { transform = { position = new Vector3(0, 10, 0), rotation = Quaternion.Euler(45, 45, 0) } };
+        light.AddComponent<Light>().type = LightType.Directional;
+        GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        cube.transform.SetParent(light.transform);
+        cube.SetActive(false);
+        cube.AddComponent<ExposeToEditor>();
+        cube.GetComponent<MeshRenderer>().material.color = Color.green;
+        cube.GetComponent<MeshRenderer>().material.mainTexture = new Texture2D { name = "Duck" };
+        m_model.AddGameObjectToHierarchy(light);
+        m_model.AddGameObjectToHierarchy(new GameObject("Unsaved"), saveObject: false);
+        m_model.SaveCurrentSceneAsync("Assets/Scene.scene");
+
+        m_model.OpenSceneAsync("Assets/Scene.scene");
+        Application.EndFrame();
+
+        Assert.Null(GameObject.Find("Unsaved"));
+        GameObject opened = GameObject.Find("Light");
+        Assert.NotSame(light, opened);
+        Assert.Equal((light.transform.position, light.transform.rotation, LightType.Directional), (opened.transform.position, opened.transform.rotation, opened.GetComponent<Light>().type));
+        GameObject child = opened.transform.Cast<Transform>().Single().gameObject;
+        Material material = child.GetComponent<MeshRenderer>().material;
+        Assert.Equal(("Cube", false, Color.green, "Duck"), (child.name, child.activeSelf, material.color, material.mainTexture.name));
+        Assert.NotNull(child.GetComponent<ExposeToEditor>());
+        Assert.Empty(ExposeToEditor.Exposed);
+    }
+
+    [Fact]
+    public void DeletedFolderReportsWhatWentWithItAndMissingPathDeletesNothing()
+    {
+        List<DeleteAssetsEventArgs> reports = new List<DeleteAssetsEventArgs>();
+        m_model.DeleteAssets += (sender, e) => reports.Add(e);
+        ID folder = m_model.CreateFolderAsync("Assets/Folder").Result;
+        m_model.CreateFolderAsync("Assets/Folder/Inner");
+        m_model.CurrentFolderID = folder;
+        m_model.CreateAssetAsync(new Material { name = "Material" });
+
+        m_model.DeleteAssetAsync("Assets/Missing");
+        Assert.Empty(reports);
+        m_model.DeleteAssetAsync(folder);
+
+        Assert.Equal(folder, reports.Single().AssetID.Single());
+        Assert.Equal(2, reports.Single().ChildrenID.Single().Count);
+        Assert.Equal(m_model.RootFolderID, m_model.CurrentFolderID);
+        Assert.Empty(m_model.GetChildren(m_model.RootFolderID));
+        Assert.False(Directory.Exists(Path.Combine(m_project, "Assets", "Folder")));
+    }
+
+    [Fact]
+    public async Task TakenPathGetsUniqueNameOrFails()
+    {
+        m_model.CreateAssetAsync(new GameObject("Cube"));
+
+        Assert.Equal("Assets/Cube 1.prefab", m_model.GetUniquePath(m_model.RootFolderID, "Cube.prefab"));
+        await Assert.ThrowsAsync<IOException>(() => m_model.CreateAssetAsync(new GameObject("Cube")));
+        ID id = m_model.CreateAssetAsync(new GameObject("Cube"), "Assets/Cube.prefab", uniqueName: true).Result;
+        Assert.Equal("Assets/Cube 1.prefab", m_model.GetPath(id));
+    }
+
+    [Fact]
+    public void ExportImportedIntoAnotherFolderGivesTheSameAssetsAndReplacesOnReimport()
+    {
+        ID folder = m_model.CreateFolderAsync("Assets/Folder").Result;
+        Material material = new Material { name = "Material", color = Color.green };
+        m_model.CurrentFolderID = folder;
+        m_model.CreateAssetAsync(material);
+        MemoryStream zip = new MemoryStream();
+        m_model.ExportAssetsAsync(new[] { folder }, zip, leaveOpen: true);
+
+        m_model.CurrentFolderID = m_model.CreateFolderAsync("Assets/Other").Result;
+        m_model.ImportAssetsAsync(new MemoryStream(zip.ToArray()));
+        ID imported = m_model.GetChildren(m_model.GetChildren(m_model.CurrentFolderID).Single()).Single();
+        Assert.Equal("Assets/Other/Folder/Material.mat", m_model.GetPath(imported));
+        Assert.Equal(Color.green, ((Material)m_model.GetAsset(imported)).color);
+
+        m_model.ImportAssetsAsync(new MemoryStream(zip.ToArray()));
+        Assert.Equal(imported, m_model.GetChildren(m_model.GetChildren(m_model.CurrentFolderID).Single()).Single());
+        Assert.NotSame(material, m_model.GetAsset(imported));
+    }
+}
