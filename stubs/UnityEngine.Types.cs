@@ -38,10 +38,7 @@ namespace UnityEngine
         public float z;
         public float w;
 
-        public static Quaternion identity
-        {
-            get { return new Quaternion { w = 1 }; }
-        }
+        public static Quaternion identity => new Quaternion { w = 1 };
 
         /// <summary>
         /// Rotates by z, then x, then y degrees, as the engine does.
@@ -77,10 +74,7 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public static Color green
-        {
-            get { return new Color(0, 1, 0); }
-        }
+        public static Color green => new Color(0, 1, 0);
     }
 
     public class Texture : Object { }
@@ -119,10 +113,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>
-        /// An asset of the Resources folder beside the program, by its name without extension;
-        /// null when there is none.
-        /// </summary>
         public static T Load<T>(string path) where T : Object, new()
         {
             string folder = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path));
@@ -138,33 +128,18 @@ namespace UnityEngine
     {
         private static readonly System.Random s_random = new System.Random();
 
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            return s_random.Next(minInclusive, maxExclusive);
-        }
+        public static int Range(int minInclusive, int maxExclusive) => s_random.Next(minInclusive, maxExclusive);
 
-        public static Color ColorHSV()
-        {
-            return new Color((float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble());
-        }
+        public static Color ColorHSV() => new Color((float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble());
     }
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            Console.WriteLine(message);
-        }
+        public static void Log(object message) => Console.WriteLine(message);
     }
 
-    /// <summary>
-    /// Nothing here stores preferences, so every key gives its default.
-    /// </summary>
     public static class PlayerPrefs
     {
-        public static string GetString(string key, string defaultValue)
-        {
-            return defaultValue;
-        }
+        public static string GetString(string key, string defaultValue) => defaultValue;
     }
 }

@@ -11,10 +11,7 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
-        public void AddListener(UnityAction call)
-        {
-            m_listeners.Add(call);
-        }
+        public void AddListener(UnityAction call) => m_listeners.Add(call);
 
         /// <summary>
         /// As in the engine, a listener whose target object is destroyed is not called.

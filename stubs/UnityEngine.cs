@@ -23,9 +23,6 @@ namespace UnityEngine
             return Instantiate(original, null);
         }
 
-        /// <summary>
-        /// A component clones its whole GameObject and returns the matching component of the copy.
-        /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -51,10 +48,7 @@ namespace UnityEngine
             }
         }
 
-        internal virtual void DestroyNow()
-        {
-            m_destroyed = true;
-        }
+        internal virtual void DestroyNow() => m_destroyed = true;
     }
 
     public sealed class GameObject : Object
@@ -63,9 +57,6 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
         private bool m_activeSelf = true;
 
-        /// <summary>
-        /// RectTransform among the components gives the object a RectTransform as its transform.
-        /// </summary>
         public GameObject(string name = "New Game Object", params Type[] components)
         {
             Application.UseMainThread();
@@ -78,25 +69,13 @@ namespace UnityEngine
             }
         }
 
-        public Transform transform
-        {
-            get { return (Transform)m_components[0]; }
-        }
+        public Transform transform => (Transform)m_components[0];
 
-        public bool activeSelf
-        {
-            get { return m_activeSelf; }
-        }
+        public bool activeSelf => m_activeSelf;
 
-        public bool activeInHierarchy
-        {
-            get { return m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-        }
+        public bool activeInHierarchy => m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public static GameObject Find(string name)
-        {
-            return s_all.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
-        }
+        public static GameObject Find(string name) => s_all.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -124,15 +103,9 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>()
-        {
-            return m_components.OfType<T>().FirstOrDefault();
-        }
+        public T GetComponent<T>() => m_components.OfType<T>().FirstOrDefault();
 
-        public T[] GetComponents<T>()
-        {
-            return m_components.OfType<T>().ToArray();
-        }
+        public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
 
         private Component Attach(Component component)
         {
@@ -159,10 +132,6 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>
-        /// Wakes, enables or disables the behaviours of this object and its children to match
-        /// activeInHierarchy.
-        /// </summary>
         internal void Refresh()
         {
             bool active = activeInHierarchy;
@@ -200,10 +169,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
+        public Transform transform => gameObject.transform;
 
         public override string name
         {
@@ -211,15 +177,9 @@ namespace UnityEngine
             set { gameObject.name = value; }
         }
 
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
-        }
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        internal virtual Component Copy()
-        {
-            return (Component)MemberwiseClone();
-        }
+        internal virtual Component Copy() => (Component)MemberwiseClone();
 
         internal override void DestroyNow()
         {
@@ -253,13 +213,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// The children as they are now; changes while enumerating are not seen.
-        /// </summary>
-        public IEnumerator GetEnumerator()
-        {
-            return m_children.ToArray().GetEnumerator();
-        }
+        public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
 
         internal override Component Copy()
         {
@@ -345,9 +299,6 @@ namespace UnityEngine
             base.DestroyNow();
         }
 
-        /// <summary>
-        /// Calls the engine message by name, as declared on the most derived type, private or not.
-        /// </summary>
         private void Send(string message)
         {
             for (Type type = GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
@@ -367,9 +318,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> s_starting = new List<MonoBehaviour>();
         private static readonly MainThreadContext s_mainThread = new MainThreadContext();
 
-        /// <summary>
-        /// Kept across runs; tests point it at a folder of their own.
-        /// </summary>
         public static string persistentDataPath { get; set; } = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RuntimeEditor");
 
         /// <summary>
@@ -397,9 +345,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Sends OnApplicationQuit to every live behaviour, then destroys every object.
-        /// </summary>
         public static void Quit()
         {
             foreach (MonoBehaviour behaviour in GameObject.s_all.SelectMany(go => go.GetComponents<MonoBehaviour>()).ToArray())
@@ -421,17 +366,11 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// As in the engine, an await resumes on the main thread, in a later frame.
-        /// </summary>
         private class MainThreadContext : SynchronizationContext
         {
             public readonly ConcurrentQueue<Action> Posted = new ConcurrentQueue<Action>();
 
-            public override void Post(SendOrPostCallback callback, object state)
-            {
-                Posted.Enqueue(() => callback(state));
-            }
+            public override void Post(SendOrPostCallback callback, object state) => Posted.Enqueue(() => callback(state));
         }
     }
 }

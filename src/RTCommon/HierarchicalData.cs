@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 namespace Battlehub.UIControls.Binding
 {
-    /// <summary>
-    /// Items of a tree view; a null parent stands for the root.
-    /// </summary>
     public interface IHierarchicalData<T>
     {
         IEnumerable<T> GetChildren(T parent);

@@ -8,30 +8,15 @@ namespace Battlehub.RTCommon
 
         private readonly long m_id;
 
-        public ID(long id)
-        {
-            m_id = id;
-        }
+        public ID(long id) => m_id = id;
 
-        public bool Equals(ID other)
-        {
-            return m_id == other.m_id;
-        }
+        public bool Equals(ID other) => m_id == other.m_id;
 
-        public override bool Equals(object obj)
-        {
-            return obj is ID other && Equals(other);
-        }
+        public override bool Equals(object obj) => obj is ID other && Equals(other);
 
-        public override int GetHashCode()
-        {
-            return m_id.GetHashCode();
-        }
+        public override int GetHashCode() => m_id.GetHashCode();
 
-        public override string ToString()
-        {
-            return m_id.ToString();
-        }
+        public override string ToString() => m_id.ToString();
 
         public static bool operator ==(ID a, ID b)
         {

@@ -4,9 +4,6 @@ using UnityEngine;
 
 namespace Battlehub.RTCommon
 {
-    /// <summary>
-    /// Tells whether the editor exists, and when it comes and goes.
-    /// </summary>
     public interface IRTEState
     {
         bool IsCreated { get; }
@@ -40,15 +37,9 @@ namespace Battlehub.RTCommon
     {
         public static readonly List<ExposeToEditor> Exposed = new List<ExposeToEditor>();
 
-        private void OnEnable()
-        {
-            Exposed.Add(this);
-        }
+        private void OnEnable() => Exposed.Add(this);
 
-        private void OnDisable()
-        {
-            Exposed.Remove(this);
-        }
+        private void OnDisable() => Exposed.Remove(this);
     }
 
     public class RuntimeSelection
@@ -69,14 +60,8 @@ namespace Battlehub.RTCommon
 
     public static class MaterialExtensions
     {
-        public static void Color(this Material material, Color color)
-        {
-            material.color = color;
-        }
+        public static void Color(this Material material, Color color) => material.color = color;
 
-        public static void MainTexture(this Material material, Texture texture)
-        {
-            material.mainTexture = texture;
-        }
+        public static void MainTexture(this Material material, Texture texture) => material.mainTexture = texture;
     }
 }

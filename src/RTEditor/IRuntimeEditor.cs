@@ -5,16 +5,10 @@ using Battlehub.UIControls.Dialogs;
 
 namespace Battlehub.RTEditor
 {
-    /// <summary>
-    /// The editor: the asset database's members, and the selection and busy state of its own.
-    /// </summary>
     public interface IRuntimeEditor : IAssetDatabaseModel
     {
         RuntimeSelection Selection { get; }
 
-        /// <summary>
-        /// The editor is busy until the returned scope is disposed.
-        /// </summary>
         IDisposable SetBusy();
     }
 

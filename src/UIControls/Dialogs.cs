@@ -9,9 +9,6 @@ namespace Battlehub.UIControls.Dialogs
         public string Text { get; set; }
     }
 
-    /// <summary>
-    /// An open dialog: a header and a text that the user may edit, closed by OK.
-    /// </summary>
     public class Dialog
     {
         private readonly Action<Dialog> m_ok;
@@ -28,9 +25,6 @@ namespace Battlehub.UIControls.Dialogs
         public string HeaderText { get; private set; }
         public string Text { get; set; }
 
-        /// <summary>
-        /// Runs the OK action and closes the dialog, when the dialog can take its text.
-        /// </summary>
         public void Ok()
         {
             if (CanOk())
@@ -40,9 +34,6 @@ namespace Battlehub.UIControls.Dialogs
             }
         }
 
-        protected virtual bool CanOk()
-        {
-            return true;
-        }
+        protected virtual bool CanOk() => true;
     }
 }

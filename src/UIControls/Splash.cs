@@ -21,9 +21,6 @@ namespace Battlehub.UIControls
             }
         }
 
-        public void Hide()
-        {
-            Destroy(gameObject);
-        }
+        public void Hide() => Destroy(gameObject);
     }
 }

@@ -109,11 +109,13 @@ namespace Battlehub.RTEditor.Examples.Scene34
 
         private void Awake()
         {
+            IOC.Register<IRTEState>(this);
             Subscribe();
         }
 
         private void OnDestroy()
         {
+            IOC.Unregister<IRTEState>(this);
             Unsubscribe();
         }
 

@@ -13,8 +13,8 @@ using Object = UnityEngine.Object;
 namespace Battlehub.RTEditor.Models
 {
     /// <summary>
-    /// The project as folders and JSON files on disk, and the open scene. Registers itself in IOC
-    /// as "AssetDatabaseModel" while it lives. The file work runs at once, on the caller's thread.
+    /// The project as folders and JSON files on disk, and the open scene. The file work runs at
+    /// once, on the caller's thread.
     /// </summary>
     public class AssetDatabaseModel : MonoBehaviour, IAssetDatabaseModel
     {
@@ -83,9 +83,6 @@ namespace Battlehub.RTEditor.Models
         public bool Exists(string path) => Find(path) != ID.Empty;
         public bool CanCreatePrefab(GameObject go) => go != null;
 
-        /// <summary>
-        /// The name itself when it is free in the folder, else the first free "name N.ext".
-        /// </summary>
         public string GetUniquePath(ID folderID, string name)
         {
             string path = GetPath(folderID, name);
@@ -96,9 +93,6 @@ namespace Battlehub.RTEditor.Models
             return path;
         }
 
-        /// <summary>
-        /// The asset's object: the one it was created from, or a material read from its file.
-        /// </summary>
         public Object GetAsset(ID id)
         {
             if (!m_objects.ContainsKey(id) && GetPath(id)?.EndsWith(k_material) == true)
@@ -117,10 +111,8 @@ namespace Battlehub.RTEditor.Models
         }
 
         /// <summary>
-        /// Writes a GameObject as a prefab, a material as ".mat", into the current folder unless a
-        /// path is given. overwrite: replace an asset at the path, else fail; select: make the new
-        /// asset the selection; keepObject: the object stays the asset's object (GetAssetID,
-        /// SaveAssetAsync); uniqueName: take a numbered name when the path is taken.
+        /// overwrite: replace an asset at the path, else fail; select: select the new asset;
+        /// keepObject: the object stays the asset's object; uniqueName: number a taken name.
         /// </summary>
         public Task<ID> CreateAssetAsync(Object obj, string path = null, bool overwrite = false, bool select = false, bool keepObject = true, bool uniqueName = false)
         {
@@ -158,9 +150,6 @@ namespace Battlehub.RTEditor.Models
 
         public Task DeleteAssetAsync(ID id) => DeleteAssetsAsync(new[] { id });
 
-        /// <summary>
-        /// Deletes each asset with all that is under it; an ID that is no asset is skipped.
-        /// </summary>
         public Task DeleteAssetsAsync(IEnumerable<ID> ids)
         {
             List<ID> deleted = new List<ID>();
@@ -202,9 +191,6 @@ namespace Battlehub.RTEditor.Models
         public void AddExternalAssetLoader(string loaderID, IExternalAssetLoaderModel loader) => m_loaders[loaderID] = loader;
         public void RemoveExternalAssetLoader(string loaderID) => m_loaders.Remove(loaderID);
 
-        /// <summary>
-        /// Records an asset that the loader makes from its key.
-        /// </summary>
         public Task<ID> ImportExternalAssetAsync(ID folderID, object key, string loaderID, string name)
         {
             string path = GetPath(folderID, name, k_external);
@@ -214,9 +200,6 @@ namespace Battlehub.RTEditor.Models
             return Task.FromResult(id);
         }
 
-        /// <summary>
-        /// Puts instances of prefabs and external assets into the open scene; other IDs are skipped.
-        /// </summary>
         public async Task InstantiateAssetsAsync(ID[] ids, Transform parent = null)
         {
             foreach (string path in ids.Select(GetPath).Where(path => path != null))
@@ -258,9 +241,6 @@ namespace Battlehub.RTEditor.Models
 
         public Task OpenSceneAsync(string path) => OpenSceneAsync(Find(path));
 
-        /// <summary>
-        /// The open scene's objects go and the saved ones come back.
-        /// </summary>
         public Task OpenSceneAsync(ID id)
         {
             Node[] nodes = Read<Node[]>(m_paths[id]);
@@ -274,8 +254,7 @@ namespace Battlehub.RTEditor.Models
         }
 
         /// <summary>
-        /// Writes the assets, a folder with all it holds, into a zip; leaveOpen keeps the stream
-        /// open for its owner.
+        /// leaveOpen keeps the stream open for its owner.
         /// </summary>
         public Task ExportAssetsAsync(IEnumerable<ID> ids, Stream stream, bool leaveOpen = false)
         {
@@ -300,9 +279,6 @@ namespace Battlehub.RTEditor.Models
             return Task.CompletedTask;
         }
 
-        /// <summary>
-        /// Puts the zip's assets into the current folder; one already there is replaced.
-        /// </summary>
         public Task ImportAssetsAsync(Stream stream)
         {
             string folder = GetCurrentFolderPath();
@@ -330,7 +306,7 @@ namespace Battlehub.RTEditor.Models
 
         private string FullPath(string path) => m_projectPath + "/" + path;
         private static string Parent(string path) => path.Contains('/') ? path.Substring(0, path.LastIndexOf('/')) : null;
-        private ID Find(string path) => m_paths.FirstOrDefault(entry => entry.Value == path).Key;
+        public ID Find(string path) => m_paths.FirstOrDefault(entry => entry.Value == path).Key;
 
         private ID Add(string path)
         {
@@ -343,9 +319,6 @@ namespace Battlehub.RTEditor.Models
             return id;
         }
 
-        /// <summary>
-        /// Gives an ID to every file and folder under the folder that has none yet.
-        /// </summary>
         private void Scan(string folder)
         {
             foreach (string entry in Directory.GetFileSystemEntries(FullPath(folder)).OrderBy(entry => entry))
@@ -362,10 +335,6 @@ namespace Battlehub.RTEditor.Models
         private void Write(string path, object value) => File.WriteAllText(FullPath(path), JsonSerializer.Serialize(value, s_json));
         private T Read<T>(string path) => JsonSerializer.Deserialize<T>(File.ReadAllText(FullPath(path)), s_json);
 
-        /// <summary>
-        /// An object as it is saved: its type, name and public values; a GameObject with its
-        /// active state, components and children.
-        /// </summary>
         private class Node
         {
             public string Type;
@@ -395,9 +364,6 @@ namespace Battlehub.RTEditor.Models
             };
         }
 
-        /// <summary>
-        /// Makes the saved object again; a GameObject is built inactive and woken once whole.
-        /// </summary>
         private static Object Load(Node node, Transform parent, Object obj = null)
         {
             if (node == null)

@@ -92,9 +92,6 @@ namespace Battlehub.RTEditor.Models
         public object Key { get; private set; }
         public string Name { get; private set; }
 
-        /// <summary>
-        /// The name is the last part of the path.
-        /// </summary>
         public ImportAsset(string groupKey, string path, object key)
         {
             Name = Path.GetFileName(path);
@@ -106,10 +103,7 @@ namespace Battlehub.RTEditor.Models
     {
         public ID AssetID { get; private set; }
 
-        public AssetEventArgs(ID assetID)
-        {
-            AssetID = assetID;
-        }
+        public AssetEventArgs(ID assetID) => AssetID = assetID;
     }
 
     public class CreateFolderEventArgs : AssetEventArgs

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Battlehub.RTCommon;
+using Battlehub.RTEditor;
+using Battlehub.RTEditor.Examples;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests : IDisposable
+{
+    private readonly StringWriter m_output = new StringWriter();
+    private readonly Start m_start;
+
+    public StartTests()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Console.SetOut(m_output);
+        m_start = new Start();
+    }
+
+    public void Dispose()
+    {
+        Application.Quit();
+        if (Directory.Exists(Application.persistentDataPath))
+        {
+            Directory.Delete(Application.persistentDataPath, true);
+        }
+    }
+
+    private IRuntimeEditor Editor => IOC.Resolve<IRuntimeEditor>();
+
+    private void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            m_start.Run(line);
+            Application.EndFrame();
+        }
+    }
+
+    [Fact]
+    public void FirstClickPinsTheButtonAndLaterClicksReachOnlyItsOtherListeners()
+    {
+        Button button = GameObject.Find("Button").GetComponent<Button>();
+        RectTransform rect = (RectTransform)button.transform;
+        int clicks = 0;
+        button.onClick.AddListener(() => clicks++);
+
+        Run("click");
+        Assert.Equal((new Vector2(1, 1), new Vector2(-10, -10), new Vector2(64, 64)), (rect.anchorMin, rect.anchoredPosition, rect.sizeDelta));
+        Assert.Null(GameObject.Find("Background").GetComponent<Image>());
+        rect.sizeDelta = new Vector2(1, 1);
+        Run("click");
+        Assert.Equal((new Vector2(1, 1), 2), (rect.sizeDelta, clicks));
+    }
+
+    [Fact]
+    public void CreateEditorBuildsTheDemoSceneOnceAndOpensItOnALaterLoad()
+    {
+        Run("CreateEditor");
+        Assert.Contains("SplashScreenText: Loading...", m_output.ToString());
+        Assert.Equal((false, null), (m_start.Navigation.IsMenuVisible, m_start.Navigation.SplashScreenText));
+        Assert.Null(GameObject.Find("Splash"));
+        Assert.True(Editor.Exists("Assets/DemoScene.scene"));
+        Assert.Equal(2, Editor.GetChildren(m_start.Model.Find("Assets/DemoGame")).Count());
+        Assert.Equal(LightType.Directional, GameObject.Find("Light").GetComponent<Light>().type);
+
+        Run("close", "CreateEditor");
+        Assert.Single(ExposeToEditor.Exposed, exposed => exposed.name == "Game");
+        Assert.Equal(3, ExposeToEditor.Exposed.Count);
+        Assert.Equal(1, m_output.ToString().Split('\n').Count(line => line.StartsWith("On Create Asset") && line.Contains("DemoScene")));
+    }
+
+    [Fact]
+    public void CloseTakesTheEditorAndItsExtensionsAndBringsTheMenuBack()
+    {
+        Run("CreateEditor", "close");
+        Assert.Contains("SplashScreenText: Unloading...", m_output.ToString());
+        Assert.Equal((true, true, false), (m_start.Navigation.IsMenuVisible, m_start.Navigation.IsMenuControlsVisible, m_start.Model.IsProjectLoaded));
+        Assert.Null(Editor);
+        Assert.Null(GameObject.Find("RuntimeEditor"));
+        Assert.Empty(ExposeToEditor.Exposed);
+
+        Run("CreateEditor", "Example/Create Folder", "");
+        Assert.Single(m_output.ToString().Split('\n'), line => line.StartsWith("On Create Folder") && line.Contains("My Folder"));
+    }
+
+    [Fact]
+    public void PlayListsTheScenesOpensTheSelectedOneAndEndPlayUnloads()
+    {
+        Run("CreateEditor", "close", "BeginPlay", "OpenScene");
+        Assert.Equal(("DemoScene", true, true), (m_start.Play.Scenes.GetChildren(null).Single().Name, m_start.Play.HasScenes, m_start.Play.ShowScenesList));
+        Assert.Null(GameObject.Find("Game"));
+
+        Run("scene DemoScene", "OpenScene");
+        Assert.NotNull(GameObject.Find("Game"));
+        Assert.Equal((false, false), (m_start.Play.ShowScenesList, m_start.Play.ShowCloseButton));
+        Thread.Sleep(600);
+        Application.EndFrame();
+        Assert.True(m_start.Play.ShowCloseButton);
+
+        Run("EndPlay");
+        Assert.Equal((true, false), (m_start.Navigation.IsMenuControlsVisible, m_start.Model.IsProjectLoaded));
+        Assert.Null(GameObject.Find("Game"));
+    }
+}
