@@ -18,10 +18,7 @@ namespace UnityEngine
 
         public virtual string name { get; set; }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null);
-        }
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -99,7 +96,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component component = Attach((Component)Activator.CreateInstance(type));
-            Refresh();
+            (component as MonoBehaviour)?.Refresh(activeInHierarchy);
             return component;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -54,27 +53,6 @@ public class AssetDatabaseModelTests : IDisposable
     }
 
     [Fact]
-    public void DeletedFolderReportsWhatWentWithItAndMissingPathDeletesNothing()
-    {
-        List<DeleteAssetsEventArgs> reports = new List<DeleteAssetsEventArgs>();
-        m_model.DeleteAssets += (sender, e) => reports.Add(e);
-        ID folder = m_model.CreateFolderAsync("Assets/Folder").Result;
-        m_model.CreateFolderAsync("Assets/Folder/Inner");
-        m_model.CurrentFolderID = folder;
-        m_model.CreateAssetAsync(new Material { name = "Material" });
-
-        m_model.DeleteAssetAsync("Assets/Missing");
-        Assert.Empty(reports);
-        m_model.DeleteAssetAsync(folder);
-
-        Assert.Equal(folder, reports.Single().AssetID.Single());
-        Assert.Equal(2, reports.Single().ChildrenID.Single().Count);
-        Assert.Equal(m_model.RootFolderID, m_model.CurrentFolderID);
-        Assert.Empty(m_model.GetChildren(m_model.RootFolderID));
-        Assert.False(Directory.Exists(Path.Combine(m_project, "Assets", "Folder")));
-    }
-
-    [Fact]
     public async Task TakenPathGetsUniqueNameOrFails()
     {
         m_model.CreateAssetAsync(new GameObject("Cube"));
@@ -83,26 +61,5 @@ public class AssetDatabaseModelTests : IDisposable
         await Assert.ThrowsAsync<IOException>(() => m_model.CreateAssetAsync(new GameObject("Cube")));
         ID id = m_model.CreateAssetAsync(new GameObject("Cube"), "Assets/Cube.prefab", uniqueName: true).Result;
         Assert.Equal("Assets/Cube 1.prefab", m_model.GetPath(id));
-    }
-
-    [Fact]
-    public void ExportImportedIntoAnotherFolderGivesTheSameAssetsAndReplacesOnReimport()
-    {
-        ID folder = m_model.CreateFolderAsync("Assets/Folder").Result;
-        Material material = new Material { name = "Material", color = Color.green };
-        m_model.CurrentFolderID = folder;
-        m_model.CreateAssetAsync(material);
-        MemoryStream zip = new MemoryStream();
-        m_model.ExportAssetsAsync(new[] { folder }, zip, leaveOpen: true);
-
-        m_model.CurrentFolderID = m_model.CreateFolderAsync("Assets/Other").Result;
-        m_model.ImportAssetsAsync(new MemoryStream(zip.ToArray()));
-        ID imported = m_model.GetChildren(m_model.GetChildren(m_model.CurrentFolderID).Single()).Single();
-        Assert.Equal("Assets/Other/Folder/Material.mat", m_model.GetPath(imported));
-        Assert.Equal(Color.green, ((Material)m_model.GetAsset(imported)).color);
-
-        m_model.ImportAssetsAsync(new MemoryStream(zip.ToArray()));
-        Assert.Equal(imported, m_model.GetChildren(m_model.GetChildren(m_model.CurrentFolderID).Single()).Single());
-        Assert.NotSame(material, m_model.GetAsset(imported));
     }
 }

@@ -108,4 +108,92 @@ public class StartTests : IDisposable
         Assert.Equal((true, false), (m_start.Navigation.IsMenuControlsVisible, m_start.Model.IsProjectLoaded));
         Assert.Null(GameObject.Find("Game"));
     }
+
+    private string Output => m_output.ToString();
+
+    private string ProjectFile(string path) => File.ReadAllText(Path.Combine(Application.persistentDataPath, "Project", path));
+
+    [Fact]
+    public void CreateFolderTakesTheTypedNameOnceAndDeleteFolderReportsWhatWentOrIsMissing()
+    {
+        Run("CreateEditor", "Example/Create Folder", "A", "Example/Create Folder", "A", "Example/Create Folder", "");
+        Assert.Single(Output.Split('\n'), line => line.StartsWith("On Create Folder") && line.Contains("Path: Assets/A)"));
+        Assert.True(Editor.Exists("Assets/My Folder"));
+
+        Run("Example/Delete Folder", "DemoGame", "Example/Delete Folder", "Nope");
+        Assert.Contains("Children Count: 2)", Output);
+        Assert.False(Editor.Exists("Assets/DemoGame/Game.external"));
+        Assert.Contains("Error: A folder named 'Nope' is not in the current folder", Output);
+    }
+
+    [Fact]
+    public void DeleteCurrentFolderIsDisabledAtTheRoot()
+    {
+        Run("CreateEditor", "Example/Delete Current Folder", "folder Assets/DemoGame", "Example/Delete Current Folder");
+        Assert.Contains("Example/Delete Current Folder is disabled", Output);
+        Assert.False(Editor.Exists("Assets/DemoGame"));
+        Assert.Equal(Editor.RootFolderID, Editor.CurrentFolderID);
+    }
+
+    [Fact]
+    public void CreatePrefabMakesThePickedObjectAPrefabInTheCurrentFolder()
+    {
+        Run("CreateEditor", "Example/Create Prefab", "folder Assets/DemoGame", "pick Game", "Example/Create Prefab");
+        Assert.Contains("Example/Create Prefab is disabled", Output);
+        Assert.Contains("Path: Assets/DemoGame/Game.prefab)", Output);
+    }
+
+    [Fact]
+    public void CreateMaterialSavesAGreenDuckAndUpdateMaterialSavesTheSelectedOneAgain()
+    {
+        Run("CreateEditor", "Example/Update Material", "Example/Create Material", "select Assets/Material.mat");
+        Assert.Contains("Example/Update Material is disabled", Output);
+        Material material = (Material)Editor.Selection.activeObject;
+        Assert.Equal((Color.green, "Duck"), (material.color, material.mainTexture.name));
+
+        Run("Example/Update Material", "close", "CreateEditor", "select Assets/Material.mat");
+        Assert.Contains("On Save Asset", Output);
+        Assert.NotEqual(Color.green, material.color);
+        Assert.Equal(material.color, ((Material)Editor.Selection.activeObject).color);
+    }
+
+    [Fact]
+    public void DeleteSelectedDeletesTheSelectionButNeverTheRoot()
+    {
+        Run("CreateEditor", "Example/Delete Selected", "select Assets; Assets/DemoScene.scene", "Example/Delete Selected");
+        Assert.Equal(2, Output.Split('\n').Count(line => line.StartsWith("Example/Delete Selected is disabled")));
+
+        Run("select Assets/DemoGame; Assets/DemoScene.scene", "Example/Delete Selected");
+        Assert.Empty(Editor.GetChildren(Editor.RootFolderID));
+    }
+
+    [Fact]
+    public void CreateAssetMakesUniquelyNamedPrefabsOfRandomPrimitives()
+    {
+        Run("CreateEditor", "Example/Create Asset", "Example/Create Asset");
+        string[] prefabs = Editor.GetChildren(Editor.RootFolderID).Select(Editor.GetPath).Where(path => path.EndsWith(".prefab")).ToArray();
+        Assert.Equal(2, prefabs.Length);
+        foreach (string prefab in prefabs)
+        {
+            string name = Path.GetFileNameWithoutExtension(prefab).Split(' ')[0];
+            Assert.Contains($"\"{name} Mesh\"", ProjectFile(prefab));
+            Assert.Contains($"\"{name} Material\"", ProjectFile(prefab));
+        }
+        Assert.DoesNotContain(ExposeToEditor.Exposed, exposed => exposed.GetComponent<MeshFilter>() != null);
+    }
+
+    [Fact]
+    public void ExportWritesTheSelectionToTheChosenZipAndImportPutsItIntoTheCurrentFolder()
+    {
+        string zip = Path.Combine(Application.persistentDataPath, "Demo.zip");
+        Run("CreateEditor", "Example/Export Assets", "select Assets/DemoGame", "Example/Export Assets", "Demo.txt", zip);
+        Assert.Contains("Example/Export Assets is disabled", Output);
+        Assert.Contains("Export Assets: Assets.zip", Output);
+        Assert.Contains("Export Assets: Demo.txt", Output);
+
+        Run("folder Assets/DemoGame", "Example/Import Assets", zip, "Example/Import Assets", zip);
+        ID imported = m_start.Model.Find("Assets/DemoGame/DemoGame");
+        Assert.Equal(new[] { "Game", "Main Camera" }, Editor.GetChildren(imported).Select(Editor.GetDisplayName).OrderBy(name => name));
+        Assert.Equal(ProjectFile("Assets/DemoGame/Game.external"), ProjectFile("Assets/DemoGame/DemoGame/Game.external"));
+    }
 }
