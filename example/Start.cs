@@ -126,7 +126,7 @@ namespace Battlehub.RTEditor.Examples
             {
                 binding.Invoke(binding.DeclaringType == typeof(PlayViewModel) ? (object)Play : Navigation, null);
             }
-            else if (line == "close")
+            else if (editor != null && line == "close")
             {
                 ((RTEBase)editor).IsOpened = false;
             }
