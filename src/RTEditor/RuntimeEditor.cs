@@ -37,7 +37,6 @@ namespace Battlehub.RTEditor
             IOC.Unregister<IRuntimeEditor>(this);
             IOC.Unregister<IWindowManager>(m_windowManager);
             m_model.UnloadProjectAsync();
-            Destroy(gameObject);
         }
 
         public IDisposable SetBusy()

@@ -173,7 +173,7 @@ namespace Battlehub.RTEditor.Examples.Scene34
                 if (!m_editor.IsOpened)
                 {
                     m_editor.IsOpenedChanged -= OnIsOpenedChanged;
-                    Destroy(m_editor);
+                    Destroy(m_editor.gameObject);
 
                     if (Destroyed != null)
                     {
